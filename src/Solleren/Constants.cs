@@ -1,0 +1,21 @@
+namespace Solleren
+{
+    public class Constants
+    {
+        public static string apiDomain = "https://api.example/dashboard/android_services/windows_app/";
+        public static string schoolId = "32";
+
+        public static string sendOtpApiUrl = "https://api.example/dashboard/android_services/send_otp_sms_from_app.php";
+        public static string verifyPhoneApiUrl = apiDomain + "user_mobile_verification.php";
+        public static string verifyOtpApiUrl = apiDomain + "user_update_otp.php";
+        public static string loginApiUrl = apiDomain + "locklogin.php";
+        public static string registerApiUrl = apiDomain + "user_register.php";
+
+        public static string getOfflineVideosApiUrl = "https://api.example/dashboard/android_services/downloadable_videos/all_school_downloadableVideos.php";
+
+        public static string webviewUrl = "https://webapp.example/webapp/login?user_phone=";
+
+        public static string localFilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Name.ToString() + "\\";
+        public static string loginFlagFile = "event.log";
+    }
+}
