@@ -1,0 +1,27 @@
+namespace Solleren.Properties
+{
+    internal class Resources
+    {
+        private static System.Resources.ResourceManager resourceMan;
+
+        internal static System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                {
+                    resourceMan = new System.Resources.ResourceManager("Solleren.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        internal static System.Drawing.Bitmap backward
+        {
+            get
+            {
+                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("backward")));
+            }
+        }
+    }
+}
