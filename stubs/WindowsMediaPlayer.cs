@@ -19,6 +19,11 @@ namespace AxWMPLib
             set { Text = value; }
         }
 
+        public void close()
+        {
+            URL = "";
+        }
+
         public void BeginInit()
         {
         }

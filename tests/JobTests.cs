@@ -92,10 +92,12 @@ public class JobTests : IClassFixture<School>
         return form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
     }
 
-    // Opens the student's window (which saves prefs.edu), then the player, and chooses stubs/NAME.ech with Open Video.
-    private static string Play(string name, List<Form> opened, bool prefs = true)
+    // Opens the student's window (which saves prefs.edu), then the player; chooses stubs/NAME.ech with Open Video, opens times,
+    // gives back the text the player was given and closes the player, which must leave nothing in the temp folder.
+    private static string Play(string name, List<Form> opened, bool prefs = true, int opens = 1)
     {
-        string url = null;
+        string played = null;
+        string[] temp = Directory.GetFiles(Path.GetTempPath());
         opened.AddRange(Run(() =>
         {
             new LoadPage(School.Key, School.Student).Dispose();
@@ -103,13 +105,24 @@ public class JobTests : IClassFixture<School>
             {
                 File.Delete(Path.Combine(School.Dir, "Solleren/prefs.edu"));
             }
+            // Mono's Application.Exit raises the player's FormClosing again, without end; a form that stays open stops it.
+            Form guard = new Form();
+            guard.FormClosing += (s, e) => e.Cancel = true;
+            guard.Show();
             OfflineVideos player = new OfflineVideos(School.Key, School.Student);
             player.Show();
-            ((ToolStrip)player.Controls["toolStrip"]).Items["openVideo"].PerformClick();
-            url = ((AxWindowsMediaPlayer)player.Controls["videoPlayer"]).URL;
+            for (int i = 0; i < opens; i++)
+            {
+                ((ToolStrip)player.Controls["toolStrip"]).Items["openVideo"].PerformClick();
+            }
+            string url = ((AxWindowsMediaPlayer)player.Controls["videoPlayer"]).URL;
+            played = url == "" ? "" : File.ReadAllText(url);
+            player.Close();
             player.Dispose();
+            guard.Dispose();
         }, School.Stubs + name + ".ech"));
-        return url;
+        Assert.Equal(temp, Directory.GetFiles(Path.GetTempPath()));
+        return played;
     }
 
     [Fact]
@@ -149,9 +162,8 @@ public class JobTests : IClassFixture<School>
     public void PlayerPlaysAnAllowedVideo()
     {
         List<Form> opened = new List<Form>();
-        string url = Play("allowed", opened);
+        Assert.Equal("Sample lesson: Physics", Play("allowed", opened, opens: 2));
         Assert.Empty(opened);
-        Assert.Equal("Sample lesson: Physics", File.ReadAllText(url));
     }
 
     [Theory]

@@ -26,7 +26,7 @@ namespace TordaRio
         [DllImport("user32.dll")]
         public static extern uint SetWindowDisplayAffinity(IntPtr hwnd, uint dwAffinity);
 
-        private string outputFile = "null";
+        private string outputFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mp4");
 
         private System.ComponentModel.IContainer components = null;
 
@@ -43,6 +43,8 @@ namespace TordaRio
 
         private void Player_Closed(object sender, FormClosingEventArgs e)
         {
+            videoPlayer.close();
+            File.Delete(outputFile);
             Application.Exit();
         }
 
@@ -65,7 +67,6 @@ namespace TordaRio
             {
                 progressBar.Visible = true;
                 string inputFile = openFileDialog.FileName.ToString();
-                outputFile = Path.GetTempFileName().Replace(".tmp", ".mp4");
                 string PREFSFILE = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Solleren" + "\\prefs.edu";
                 if (!File.Exists(PREFSFILE))
                 {
@@ -96,6 +97,9 @@ namespace TordaRio
                 }
                 if (isVisible)
                 {
+                    videoPlayer.close();
+                    File.Delete(outputFile);
+                    outputFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mp4");
                     FileDecrypt(inputFile, outputFile, key);
                 }
                 else
@@ -109,15 +113,13 @@ namespace TordaRio
 
         private static String getHash(string filename)
         {
-            byte[] buffer = null;
+            byte[] data = null;
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             using (var fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
-                buffer = new byte[fileStream.Length];
-                fileStream.Read(buffer, 0, (int)fileStream.Length);
+                data = md5.ComputeHash(fileStream);
             }
 
-            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            byte[] data = md5.ComputeHash(buffer);
             StringBuilder sBuilder = new StringBuilder();
 
             for (int i = 0; i < data.Length; i++)
@@ -131,7 +133,7 @@ namespace TordaRio
 
         private string getPrefs(string input)
         {
-            var prefsOutput = Path.GetTempFileName().Replace(".tmp", ".txt");
+            var prefsOutput = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
             byte[] keys = Encoding.UTF8.GetBytes("YOUR_16_BYTE_KEY");
             FileStream fileIn = new FileStream(input, FileMode.Open);
             RijndaelManaged encAlgo = new RijndaelManaged();
@@ -175,7 +177,9 @@ namespace TordaRio
                 fileIn.Close();
             }
 
-            return File.ReadAllText(prefsOutput);
+            string prefs = File.ReadAllText(prefsOutput);
+            File.Delete(prefsOutput);
+            return prefs;
         }
 
         private void FileDecrypt(string inputFile, string outputFile, string password)
@@ -193,6 +197,7 @@ namespace TordaRio
             FileStream filedec = new FileStream(outputFile, FileMode.Create);
             int read;
             var buffer = new Byte[1048576];
+            openVideo.Enabled = false;
             try
             {
                 while ((read = decStream.Read(buffer, 0, buffer.Length)) > 0)
@@ -204,10 +209,14 @@ namespace TordaRio
             catch (CryptographicException exception)
             {
                 Console.WriteLine("CryptographicException error: " + exception.Message);
+                MessageBox.Show("You are not allowed to play this video.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                outputFile = "";
             }
             catch (Exception exception)
             {
                 Console.WriteLine("Error: " + exception.Message);
+                MessageBox.Show(exception.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                outputFile = "";
             }
             try
             {
@@ -222,6 +231,7 @@ namespace TordaRio
                 filedec.Close();
                 fileIn.Close();
                 progressBar.Visible = false;
+                openVideo.Enabled = true;
                 this.videoPlayer.URL = outputFile;
                 this.WindowState = FormWindowState.Maximized;
             }
