@@ -16,7 +16,7 @@ namespace Solleren
 
         public static string webviewUrl = "https://webapp.example/webapp/login?user_phone=";
 
-        public static string localFilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Name.ToString() + "\\";
+        public static string localFilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + "\\";
         public static string loginFlagFile = "event.log";
     }
 }

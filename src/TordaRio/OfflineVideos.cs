@@ -66,7 +66,7 @@ namespace TordaRio
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
                 progressBar.Visible = true;
-                string inputFile = openFileDialog.FileName.ToString();
+                string inputFile = openFileDialog.FileName;
                 string PREFSFILE = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\Solleren" + "\\prefs.edu";
                 if (!File.Exists(PREFSFILE))
                 {
